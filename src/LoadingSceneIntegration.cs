@@ -1,0 +1,12 @@
+using UdpKit;
+using UdpKit.Platform;
+using UnityEngine;
+using Bolt.Utils;
+using UnityEngine.Rendering;
+
+/// <summary>
+/// Has no members.
+/// </summary>
+public class LoadingSceneIntegration
+{
+}
