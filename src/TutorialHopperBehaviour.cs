@@ -15,6 +15,6 @@ public class TutorialHopperBehaviour : HopperBehaviour
         // Offset along -Z so the effect renders slightly in front of the hopper's last position.
         App.sfx.SpawnDeathEffect(transform.position + Vector3.back * 0.1f);
         // Checkpoint lets the player continue after this hopper leaves the session.
-        App.game.AddBlock(Direction.S, checkpointPosition, BlockType.Checkpoint);
+        App.game.AddBlock(Direction.S, checkpointPosition, BlockType.LevelCheckpoint);
     }
 }
