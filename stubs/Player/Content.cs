@@ -174,7 +174,7 @@ public static class Content
         var ghost = p.ghostCharacter = Obj("Ghost");
         Add<BoltEntity>(ghost);
         Add<GhostBehaviour>(ghost);
-        Add<GhostBody>(ghost, b => { b.maxSpeed = 5; b.moveForce = 1; b.gravityScale = 1; b.dragMax = 20; b.dashCooldown = 1; b.dashSpeed = 12; });
+        Add<GhostBody>(ghost, b => { b.maxSpeed = 5; b.moveForce = 3; b.gravityScale = 1; b.dragMax = 20; b.dashCooldown = 1; b.dashSpeed = 12; });
         var ghostSprite = Obj("GhostSprite", ghost);
         Add<SpriteRenderer>(ghostSprite);
         Add<Animator>(ghostSprite);
