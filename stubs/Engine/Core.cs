@@ -124,6 +124,9 @@ namespace UnityEngine
         public void SetParent(Transform p, bool worldPositionStays)
         {
             var world = position;
+            // A live object is a scene root exactly while it has no parent.
+            if (gameObject.live && !gameObject.destroyed && (parentT == null) != (p == null))
+                if (p == null) Engine.roots.Add(gameObject); else Engine.roots.Remove(gameObject);
             parentT?.children.Remove(this);
             parentT = p;
             p?.children.Add(this);
