@@ -283,7 +283,7 @@ public class DiggerBehaviour : Bolt.EntityEventListener<IDiggerState>, IResettab
         yield return App.game.ResetLevel();
         yield return new WaitForSeconds(1);
         Respawn();
-        isShielded = true;
+        StartCoroutine(ShieldSequence());
     }
 
     /// <summary>
