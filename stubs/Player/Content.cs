@@ -23,7 +23,7 @@ public static class Content
             "#.ss....x......#",
             "#.....H.x.P....#",
             "#sssss.sxssssss#",
-            "####.###########",
+            "#.##############",
         },
         new[]
         {
@@ -206,7 +206,7 @@ public static class Content
             l.maxActivity = 20;
             l.minActivity = 2;
         });
-        Add<BoxCollider2D>(lava, b => { b.isTrigger = true; b.size = new Vector2(60, 20); b.offset = new Vector2(0, -10); });
+        Add<BoxCollider2D>(lava, b => { b.isTrigger = true; b.size = new Vector2(12, 20); b.offset = new Vector2(0, -10); });
         var lavaChild = Obj("Lava", lava);
         foreach (var n in new[] { "Bubbles", "EmbersBack", "EmbersFront" }) Add<ParticleSystem>(Obj(n, lavaChild));
 
