@@ -154,4 +154,14 @@ public class Issue7Tests
         for (int i = 0; i < 300 && !D.isDead; i++) Play.Run("1");
         Assert.InRange(App.game.GetLavaLevel(), 2.5f, 2.55f); // dead once it stands at the checkpoint's height
     }
+
+    [Fact]
+    public void DiggerFallingOutOfTheLevelDiesBelowMinusTwenty()
+    {
+        Play.StartAs("dig");
+        Play.Run("1 dig look=-1", "40", "1 dig look=-1", "10"); // through the pit under the spawn column
+        for (int i = 0; i < 200 && !D.isDead; i++) Play.Run("1");
+        Assert.True(D.isDead);
+        Assert.True(Pos.y < -20);
+    }
 }
