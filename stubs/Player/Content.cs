@@ -84,7 +84,7 @@ public static class Content
     static IEnumerable<GameObject> Game()
     {
         var cam = Obj("Main Camera", tag: "MainCamera");
-        cam.transform.position = new Vector3(0, 0, -10);
+        cam.transform.position = new Vector3(4, 2, -10);
         Add<Camera>(cam);
         Add<CameraShaker>(Obj("Shaker", cam));
         var inventory = Obj("Inventory");
