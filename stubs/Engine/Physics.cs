@@ -68,7 +68,8 @@ namespace UnityEngine
         {
             if (!isKinematic) velocity += (Physics2D.gravity * gravityScale + force / mass) * dt;
             force = Vector2.zero;
-            transform.position += (Vector3)(velocity * dt);
+            var moved = velocity * dt;
+            transform.position += (Vector3)moved;
             if (isKinematic) return;
             var own = gameObject.GetComponentsInChildrenAll<BoxCollider2D>().Where(c => c.Active && !c.isTrigger).ToList();
             var touched = new Dictionary<Collider2D, Vector2>();
@@ -81,7 +82,12 @@ namespace UnityEngine
                     float oy = Mathf.Min(mine.Max.y, other.Max.y) - Mathf.Max(mine.Min.y, other.Min.y);
                     if (ox <= 1e-4f || oy <= 1e-4f) continue;
                     var point = new Vector2(Mathf.Max(mine.Min.x, other.Min.x) + ox / 2, Mathf.Max(mine.Min.y, other.Min.y) + oy / 2);
-                    if (ox < oy)
+                    // Pushed out along the side it came in by: a box that was above or below the other before
+                    // this move goes back vertically (no snag on the seams of a row of boxes), one beside it
+                    // sideways, else along the smaller overlap.
+                    float oxBefore = Mathf.Min(mine.Max.x - moved.x, other.Max.x) - Mathf.Max(mine.Min.x - moved.x, other.Min.x);
+                    float oyBefore = Mathf.Min(mine.Max.y - moved.y, other.Max.y) - Mathf.Max(mine.Min.y - moved.y, other.Min.y);
+                    if (oyBefore > 1e-4f && (oxBefore <= 1e-4f || ox < oy))
                     {
                         float s = Mathf.Sign(mine.Center.x - other.Center.x);
                         transform.position += new Vector3(s * ox, 0, 0);
