@@ -110,7 +110,7 @@ public static class Content
         var g = Obj(name, tag: "Enemy", layer: Enemies);
         Add<BoltEntity>(g);
         HopperBehaviour h = tutorial ? Add<TutorialHopperBehaviour>(g, t => t.checkpointPosition = checkpoint) : Add<HopperBehaviour>(g);
-        h.walkForce = 4; h.jumpForce = 8; h.maxSpeed = 2;
+        h.walkForce = 10; h.jumpForce = 8; h.maxSpeed = 2;
         Add<Rigidbody2D>(g);
         Add<BoxCollider2D>(g, b => b.size = new Vector2(0.8f, 0.8f));
         var sprite = Obj("HopperSprite", g);
@@ -201,7 +201,7 @@ public static class Content
         Add<LavaPlane>(lava, l =>
         {
             l.shakeCurve = new AnimationCurve(new Keyframe(0, 0), new Keyframe(0.5f, 1), new Keyframe(1, 0));
-            l.shakeFactor = 0.5f;
+            l.shakeFactor = 1;
             l.riseCurve = new AnimationCurve(new Keyframe(0, 0), new Keyframe(1, 1.5f));
             l.riseInterval = 2;
             l.startHeightOffset = -3;
