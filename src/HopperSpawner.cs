@@ -41,7 +41,7 @@ public class HopperSpawner : EntityBehaviour<IHopperSpawnerState>
 
     public override void SimulateController()
     {
-        if(Time.time - lastSpawnTime >= spawnInterval && activeHoppers.Count < maxHoppers)
+        if(Time.time - lastSpawnTime > spawnInterval && activeHoppers.Count < maxHoppers)
         {
             lastSpawnTime = Time.time;
             state.Spawn();
