@@ -40,7 +40,7 @@ public class Issue9Tests
     public void SpawnerSpawnsOnItsFirstTickThenEveryIntervalWhileFewerThanMax()
     {
         var spawner = StartUntil<HopperSpawner>();
-        Play.Run("1");
+        Play.Run("2"); // backdated by exactly spawnInterval, the spawn comes a tick after ControlGained
         Assert.True(spawner.entity.IsAttached && spawner.entity.HasControl);
         Assert.True(spawner.GetComponentInChildren<Animator>().GetBool("Spawn"));
         Play.Run("74");
