@@ -266,7 +266,7 @@ namespace UdpKit
         public void WriteGuid(Guid g) => bytes.AddRange(g.ToByteArray());
         public byte ReadByte() => bytes[Position++];
         public bool ReadBool() => ReadByte() != 0;
-        public int ReadInt() { var i = BitConverter.ToInt32(Take(4), 0); return i; }
+        public int ReadInt() => BitConverter.ToInt32(Take(4), 0);
         public Guid ReadGuid() => new Guid(Take(16));
         byte[] Take(int n) { var b = bytes.GetRange(Position, n).ToArray(); Position += n; return b; }
     }

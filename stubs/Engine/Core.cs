@@ -215,7 +215,6 @@ namespace UnityEngine
         public static float time { get; internal set; }
         public static float deltaTime => 0.02f;
         public static float fixedDeltaTime => 0.02f;
-        public static float realtimeSinceStartup => time;
         public static int frameCount { get; internal set; }
     }
 }
