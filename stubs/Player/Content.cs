@@ -28,9 +28,9 @@ public static class Content
         new[]
         {
             "##########",
-            "#........#",
-            "#S.....C.#",
-            "#ssssssss#",
+            "#.....xxx#",
+            "#S....xCx#",
+            "#sssssxxx#",
             "#....P...#",
             "#ssssssss#",
             "##########",
