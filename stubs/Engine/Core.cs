@@ -64,7 +64,7 @@ namespace UnityEngine
             var c = (Component)Activator.CreateInstance(type, true);
             c.gameObject = this;
             components.Add(c);
-            if (live) { Engine.components.Add(c); c.OnLive(); Engine.Awaken(this); }
+            if (live) { Engine.Register(c); c.OnLive(); Engine.Awaken(this); }
             return c;
         }
 
