@@ -133,7 +133,6 @@ public static class Content
     }
 
     static DiggerForegroundTile sand, stone;
-    static GameObject hopperPrefab;
 
     static GdPrefabManager Prefabs()
     {
@@ -151,7 +150,7 @@ public static class Content
         p.slashEffect = Effect("SlashEffect");
         p.tiltEffect = Effect("TiltEffect", 0.3f);
 
-        p.hopper = hopperPrefab = Hopper("Hopper", false);
+        p.hopper = Hopper("Hopper", false);
 
         var selector = p.characterSelector = Obj("CharacterSelector");
         Add<BoltEntity>(selector);
