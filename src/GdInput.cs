@@ -30,11 +30,11 @@ public class GdInput : MonoBehaviour
         menuAction.performed += ctx => menuPressed = true;
     }
 
-    // Update is called once per frame
-    void Update()
+    // LateUpdate is called once per frame, after every Update
+    void LateUpdate()
     {
-        // The flag is cleared here, so a script whose Update runs after this one in the same frame
-        // reads false.
+        // The flag is cleared after every script's Update, so each of them sees the press for one
+        // frame.
         menuPressed = false;
     }
 

@@ -40,8 +40,6 @@ public static class Content
     public static void Register()
     {
         var prefabs = Prefabs();
-        // Script Execution Order: GdInput clears its menu flag in Update, so it runs after the scripts that read it.
-        Engine.ExecutionOrder[typeof(GdInput)] = 100;
         Engine.AddScene("_preload", () => new[] { App(prefabs) });
         Engine.AddScene("lobby", () => new GameObject[0]);
         Engine.AddScene("game", Game);
