@@ -130,7 +130,7 @@ public class CameraShaker : MonoBehaviour
             GamePadState testState = GamePad.GetState(testPlayerIndex);
             if (testState.IsConnected)
             {
-                vibration = 0;
+                vibration = 1;
                 GamePad.SetVibration(testPlayerIndex, vibration, vibration);
                 
                 yield return new WaitForSecondsRealtime(durationInSeconds);

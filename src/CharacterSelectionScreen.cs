@@ -65,6 +65,11 @@ public class CharacterSelectionScreen : Bolt.EntityEventListener<ICharacterSelec
         // The pause shows both picks before the entity is destroyed. Destruction runs Detached on
         // every peer.
         yield return new WaitForSeconds(1.5f);
+        // A pick taken back during the pause calls the start off until SimulateOwner sees both again.
+        if (state.SelectedCharHost == 0 || (state.SelectedCharClient == 0 && !BoltNetwork.IsSinglePlayer)) {
+            startedGame = false;
+            yield break;
+        }
         BoltNetwork.Destroy(gameObject);
     }
 

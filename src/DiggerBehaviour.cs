@@ -237,6 +237,8 @@ public class DiggerBehaviour : Bolt.EntityEventListener<IDiggerState>, IResettab
         isDead = false;
         transform.position = App.game.currentSpawnPosition;
         db.velocity = Vector2.zero;
+        // FixedUpdate copies state.Velocity into the body, so the stop is written to state too.
+        state.Velocity = Vector2.zero;
         // Other peers restart their shield display when they receive RespawnEvent.
         RespawnEvent.Create(entity, EntityTargets.EveryoneExceptOwner).Send();
         if (projectile == null) {

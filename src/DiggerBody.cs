@@ -117,7 +117,7 @@ public class DiggerBody : MonoBehaviour
         // A wall behind nudges the digger 0.05 forward each step, easing it out of overlap with
         // that wall.
         if(!digger.isDead && CheckForWalls(-horCheck))
-            transform.position = new Vector3(movementVec.x + horCheck.x * 0.05f, movementVec.y, movementVec.z);
+            transform.position = new Vector3(movementVec.x + horCheck.x * 0.05f, transform.position.y, movementVec.z);
 
         // Velocity should shrink on own
         velocity.x = Mathf.Clamp(velocity.x - xDrag * Mathf.Sign(velocity.x) * Time.fixedDeltaTime, Mathf.Min(0f, velocity.x), Mathf.Max(0f, velocity.x)); 

@@ -98,9 +98,8 @@ public class GhostBody : MonoBehaviour
         }
 
         gravityScale = oldGrav;
-        // Restores old velocity times old speed; oldDirection already held that speed, so the
-        // result is speed squared in that direction.
-        velocity = oldDirection * oldVel;
+        // Restores the pre-dash speed in the pre-dash direction.
+        velocity = oldDirection.normalized * oldVel;
         isDashing = false;
     }
 

@@ -3,6 +3,7 @@ using UnityEngine;
 public class HopperBehaviourGroundedState : HopperBehaviourBaseState
 {
     float lastJumpTime;
+    bool jumped;
 
     public HopperBehaviourGroundedState(Rigidbody2D rb, Animator anim, HopperBehaviour hp) : base(rb, anim, hp)
     {
@@ -21,10 +22,12 @@ public class HopperBehaviourGroundedState : HopperBehaviourBaseState
             // At zero x velocity Sign gives +1, so a still hopper heads right.
             Vector2 dir = Vector2.right * Mathf.Sign(rb.velocity.x);
 
-            // Hoppers jump at walls; popped ones also jump every 3 s or more.
-            if(CheckWall(dir) || (hp.IsPopped && Time.time - lastJumpTime > 3f))
+            // Hoppers jump at walls; popped ones also jump every 3 s or more. One jump per landing,
+            // as the ground may stay in reach for a few ticks after the take-off.
+            if(!jumped && (CheckWall(dir) || (hp.IsPopped && Time.time - lastJumpTime > 3f)))
             {
                 Jump(dir.normalized);
+                jumped = true;
             }else{
                 // No terrain within 1.6 below the next half tile means a ledge, so it turns back.
                 RaycastHit2D groundCheck = Physics2D.Raycast(rb.position + dir * 0.5f, Vector2.down, 1.6f, 1 << LayerMask.NameToLayer("Terrain"));

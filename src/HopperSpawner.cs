@@ -7,6 +7,7 @@ public class HopperSpawner : EntityBehaviour<IHopperSpawnerState>
 {
     private const float SpawnDelay = 1.5f;
     private float lastSpawnTime;
+    private int pendingHoppers;
 
     public float spawnInterval;
     public int maxHoppers;
@@ -41,9 +42,11 @@ public class HopperSpawner : EntityBehaviour<IHopperSpawnerState>
 
     public override void SimulateController()
     {
-        if(Time.time - lastSpawnTime > spawnInterval && activeHoppers.Count < maxHoppers)
+        // Hoppers still in their spawn delay count toward the maximum.
+        if(Time.time - lastSpawnTime > spawnInterval && activeHoppers.Count + pendingHoppers < maxHoppers)
         {
             lastSpawnTime = Time.time;
+            pendingHoppers++;
             state.Spawn();
         }
 
@@ -77,6 +80,7 @@ public class HopperSpawner : EntityBehaviour<IHopperSpawnerState>
         yield return new WaitUntil(() => anim.GetCurrentAnimatorStateInfo(0).IsName("HopperSpawnerIdle"));
 
         BoltEntity newHopper = BoltNetwork.Instantiate(App.prefabs.hopper, transform.position, Quaternion.identity);
+        pendingHoppers--;
         activeHoppers.Enqueue(newHopper);
         newHopper.TakeControl();
     }

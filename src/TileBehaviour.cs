@@ -11,11 +11,17 @@ public class TileBehaviour : MonoBehaviour
 		// Each tile takes one from BlockCount on creation and gives one back on destruction. The
 		// setter keeps the total in 0..3.
 		App.game.BlockCount += -1;
-		Application.quitting += () => quitting = true;
+		Application.quitting += OnQuitting;
+	}
+
+	private void OnQuitting()
+	{
+		quitting = true;
 	}
 
 	private void OnDestroy()
 	{
+		Application.quitting -= OnQuitting;
 		// Skipped while the application quits, so shutdown spawns no effects or bats.
 		if (quitting) { return; }
 

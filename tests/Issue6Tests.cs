@@ -96,6 +96,18 @@ public class Issue6Tests
     }
 
     [Fact]
+    public void DeselectingInTheWaitKeepsTheSelectorUntilAPickStandsAgain()
+    {
+        Play.ToSelector();
+        Play.Run("1 dig", "10", "1 jump", "80"); // none, within the 1.5 s
+        Assert.NotNull(Play.Find("CharacterSelector(Clone)"));
+        Assert.Null(Play.Find("Digger(Clone)"));
+        Play.Run("1 do", "80");
+        Assert.Null(Play.Find("CharacterSelector(Clone)"));
+        Assert.Equal(PlayableCharacter.Ghost, App.game.playedCharacter);
+    }
+
+    [Fact]
     public void GameStartsWithTheDiggerAtSpawnLevelZeroBuiltAndTheLavaEased()
     {
         Play.ToSelector();

@@ -39,6 +39,15 @@ public class Issue7Tests
     }
 
     [Fact]
+    public void DiggerLandingWithAWallBehindIsSnappedToTheFloor()
+    {
+        Play.StartAs("dig");
+        Play.Run("40 run=1", "1 jump run=1", "54 run=1", "20", "1 dig look=-1", "33"); // down beside the stone at (8,2)
+        Assert.InRange(Pos.x, 7.65f, 7.7f); // eased off the stone behind
+        Assert.Equal(2.5f, Pos.y);
+    }
+
+    [Fact]
     public void DigRemovesSandUpDownAndBesideTiltsAtStoneAndHidesTheShovelDuringTheSlash()
     {
         Play.StartAs("dig");
@@ -100,6 +109,8 @@ public class Issue7Tests
         var p = Play.Find("ShovelProjectile(Clone)");
         var rb = p.GetComponent<Rigidbody2D>();
         Assert.True(rb.velocity.x < 0 && rb.velocity.y > 0); // the code throws in his facing, not back
+        Assert.Equal(Direction.Nw, (Direction)p.GetComponent<ShovelProjectile>().state.Rotation);
+        Assert.Equal(Quaternion.Euler(0, 0, -45).ToString(), p.transform.Find("collider").localRotation.ToString()); // along the diagonal
         Assert.False(D.state.HasShovel);
         Assert.False(Shovel.GetComponent<SpriteRenderer>().enabled);
         Play.Run("10");

@@ -80,6 +80,9 @@ public class Issue8Tests
         Play.Run("16");                                            // no input: the old direction
         Assert.Equal(12f, Body.velocity.magnitude, 3);
         Assert.Equal(old.normalized.x, Body.velocity.normalized.x, 3);
+        Play.Run("15");                                            // over: back to the speed it had
+        Assert.False(Body.IsDashing);
+        Assert.Equal(old.magnitude, Body.velocity.magnitude, 3);
     }
 
     [Fact]
