@@ -28,11 +28,8 @@ public class HopperBehaviourBaseState
         int terrainMask = 1 << LayerMask.NameToLayer("Terrain");
         terrainMask |= 1 << LayerMask.NameToLayer("Collectible");
 
-        RaycastHit2D check;
-        
-
         // 0.6 reaches just past half a tile, detecting ground under the centre.
-        check = Physics2D.Raycast(rb.position, Vector2.down, 0.6f, terrainMask);
+        RaycastHit2D check = Physics2D.Raycast(rb.position, Vector2.down, 0.6f, terrainMask);
             
         return check.collider != null;
     }
@@ -52,9 +49,7 @@ public class HopperBehaviourBaseState
         terrainMask |= 1 << LayerMask.NameToLayer("Default");
         terrainMask |= 1 << LayerMask.NameToLayer("Collectible");
 
-        RaycastHit2D check;
-
-        check = Physics2D.Raycast(rb.position, dir, 0.55f, terrainMask);
+        RaycastHit2D check = Physics2D.Raycast(rb.position, dir, 0.55f, terrainMask);
 
         return check.collider != null;
     }

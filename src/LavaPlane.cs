@@ -76,12 +76,12 @@ public class LavaPlane : EntityEventListener<ILavaState>
             return Mathf.Abs(pos.y - startHeightOffset) < 0.1f;
         });
         state.Height = startHeightOffset;
-        this.lastRiseHeight = startHeightOffset;
-        this.lastRiseTime = Time.time;
+        lastRiseHeight = startHeightOffset;
+        lastRiseTime = Time.time;
         // Clearing drops the particles emitted during the glide.
-        this.bubbles.Clear();
-        this.embersBack.Clear();
-        this.embersFront.Clear();
+        bubbles.Clear();
+        embersBack.Clear();
+        embersFront.Clear();
         col.enabled = true;
     }
 
@@ -95,16 +95,16 @@ public class LavaPlane : EntityEventListener<ILavaState>
         vector.x = cam.position.x;
         transform.position = vector;
 
-        float intensity = this.state.Intensity;
+        float intensity = state.Intensity;
         CameraShaker.AddTrauma(intensity * shakeFactor * Time.deltaTime);
 
         // Emission is linear in intensity: minActivity at 0 and maxActivity at 1. Both ember
         // systems get a quarter of that rate.
-        float emRate = this.minActivity + (this.maxActivity - this.minActivity) * intensity;
+        float emRate = minActivity + (maxActivity - minActivity) * intensity;
 
-        this.bubblesEmission.rateOverTime = new ParticleSystem.MinMaxCurve(emRate);
-        this.embersBackEmission.rateOverTime = new ParticleSystem.MinMaxCurve(emRate * 0.25f);
-        this.embersFrontEmission.rateOverTime = new ParticleSystem.MinMaxCurve(emRate * 0.25f);
+        bubblesEmission.rateOverTime = new ParticleSystem.MinMaxCurve(emRate);
+        embersBackEmission.rateOverTime = new ParticleSystem.MinMaxCurve(emRate * 0.25f);
+        embersFrontEmission.rateOverTime = new ParticleSystem.MinMaxCurve(emRate * 0.25f);
     }
 
     /// <summary>
@@ -117,25 +117,25 @@ public class LavaPlane : EntityEventListener<ILavaState>
         {
             // While the collider is off, the timer keeps restarting, so the first step begins at t
             // = 0.
-            this.lastRiseTime = Time.time;
+            lastRiseTime = Time.time;
             return;
         }
-        float t = Time.time - this.lastRiseTime;
-        if (t >= this.riseInterval)
+        float t = Time.time - lastRiseTime;
+        if (t >= riseInterval)
         {
-            this.lastRiseTime = Time.time;
-            this.lastRiseHeight = this.state.Height;
+            lastRiseTime = Time.time;
+            lastRiseHeight = state.Height;
             return;
         }
-        t = t / this.riseInterval;
-        state.Height = this.lastRiseHeight + this.riseCurve.Evaluate(t);
-        state.Intensity = this.shakeCurve.Evaluate(t);
-        vibrateIntensity = this.shakeCurve.Evaluate(t) * 0.67f;
+        t = t / riseInterval;
+        state.Height = lastRiseHeight + riseCurve.Evaluate(t);
+        state.Intensity = shakeCurve.Evaluate(t);
+        vibrateIntensity = shakeCurve.Evaluate(t) * 0.67f;
     }
 
     public override void Detached()
     {
         // Zeroed so no vibration value remains once the entity is gone.
-        this.vibrateIntensity = 0f;
+        vibrateIntensity = 0f;
     }
 }

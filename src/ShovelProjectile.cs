@@ -176,7 +176,7 @@ public class ShovelProjectile : EntityEventListener<IShovelState>
 		else if (collision.collider.CompareTag("Block"))
 		{
 			// Only the owner sticks the shovel. Other peers learn it through state.Collided.
-			if (!base.entity.IsOwner)
+			if (!entity.IsOwner)
 			{
 				return;
 			}
@@ -195,11 +195,11 @@ public class ShovelProjectile : EntityEventListener<IShovelState>
 	/// </summary>
 	public void PickUp(bool force)
 	{
-		if (base.entity.HasControl && !force)
+		if (entity.HasControl && !force)
 		{
 			return;
 		}
-		ShovelPickedUpEvent e = ShovelPickedUpEvent.Create(base.entity, EntityTargets.OnlyController);
+		ShovelPickedUpEvent e = ShovelPickedUpEvent.Create(entity, EntityTargets.OnlyController);
 		e.Send();
 	}
 
@@ -209,6 +209,6 @@ public class ShovelProjectile : EntityEventListener<IShovelState>
 	public override void OnEvent(ShovelPickedUpEvent evt)
 	{
 		digger.Reload();
-		BoltNetwork.Destroy(base.gameObject);
+		BoltNetwork.Destroy(gameObject);
 	}
 }

@@ -10,7 +10,7 @@ public class TileBehaviour : MonoBehaviour
 
 		// Each tile takes one from BlockCount on creation and gives one back on destruction. The
 		// setter keeps the total in 0..3.
-		App.game.BlockCount += -1;
+		App.game.BlockCount -= 1;
 		Application.quitting += OnQuitting;
 	}
 
