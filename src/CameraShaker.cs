@@ -123,15 +123,12 @@ public class CameraShaker : MonoBehaviour
     /// unaffected by timeScale.
     /// </summary>
     public static IEnumerator GamePadVibrationInSeconds(float durationInSeconds) {
-        float vibration = 0; 
-        
         for (int i = 0; i < 4; ++i) {
             PlayerIndex testPlayerIndex = (PlayerIndex)i;
             GamePadState testState = GamePad.GetState(testPlayerIndex);
             if (testState.IsConnected)
             {
-                vibration = 1;
-                GamePad.SetVibration(testPlayerIndex, vibration, vibration);
+                GamePad.SetVibration(testPlayerIndex, 1, 1);
                 
                 yield return new WaitForSecondsRealtime(durationInSeconds);
                 

@@ -149,8 +149,7 @@ public class DiggerBehaviour : Bolt.EntityEventListener<IDiggerState>, IResettab
             state.PlayDust = isGrounded && IsSkidding(walkInput);
             if (Mathf.Abs(walkInput) > 0) {
                 db.Walk(walkInput);
-                var sign = Mathf.Sign(walkInput);
-                state.IsFlipped = sign < 0;
+                state.IsFlipped = Mathf.Sign(walkInput) < 0;
                 state.Animator.SetBool("IsWalking", true);
             }
             else {

@@ -61,16 +61,13 @@ public class GdGame : MonoBehaviour
             // triggeredLevel makes the event fire once. It is only cleared when the next level has
             // finished loading.
             triggeredLevel = true;
-            var e = NextLevelEvent.Create();
-            e.Send();
+            NextLevelEvent.Create().Send();
         }
 
         //Check for fail
-        bool shouldCheckForDeath = ControlsNpc;
-
         // Death is triggered when the lava plane reaches the checkpoint's height. It repeats every
         // frame while that holds.
-        if (shouldCheckForDeath && currentCheckpointPosition.y <= lava.transform.position.y)
+        if (ControlsNpc && currentCheckpointPosition.y <= lava.transform.position.y)
         {
             playerObject.GetComponent<DiggerBehaviour>().Die();
         }

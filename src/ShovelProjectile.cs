@@ -199,8 +199,7 @@ public class ShovelProjectile : EntityEventListener<IShovelState>
 		{
 			return;
 		}
-		ShovelPickedUpEvent e = ShovelPickedUpEvent.Create(entity, EntityTargets.OnlyController);
-		e.Send();
+		ShovelPickedUpEvent.Create(entity, EntityTargets.OnlyController).Send();
 	}
 
 	/// <summary>
