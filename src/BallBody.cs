@@ -108,11 +108,11 @@ public class BallBody : MonoBehaviour {
 
     private Vector2 CheckCollisions() {
         var pos = (Vector2) transform.position;
-        var col = Physics2D.OverlapCircleNonAlloc(pos, radius, terrainColliders, terrainMask);
+        var count = Physics2D.OverlapCircleNonAlloc(pos, radius, terrainColliders, terrainMask);
 
         var amount = Vector2.zero;
         
-        for (int i = 0; i < col; i++) {
+        for (int i = 0; i < count; i++) {
             var c = terrainColliders[i];
             var cPos = Physics2D.ClosestPoint(pos, c);
             var dPos = pos - cPos;

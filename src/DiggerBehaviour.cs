@@ -176,8 +176,8 @@ public class DiggerBehaviour : Bolt.EntityEventListener<IDiggerState>, IResettab
             dir = new Vector2(state.IsFlipped ? -1 : 1, 0);
         }
 
-        var nD = Utils.GetDigDirection(dir.normalized);
-        App.game.RemoveBlock(nD, transform.position);
+        var digDirection = Utils.GetDigDirection(dir.normalized);
+        App.game.RemoveBlock(digDirection, transform.position);
     }
 
     public void Slash(Direction dir, bool tilt) {
@@ -301,9 +301,9 @@ public class DiggerBehaviour : Bolt.EntityEventListener<IDiggerState>, IResettab
     private bool IsSkidding(float walkInput) {
         // Example: moving right at 3 while pushing left gives signs 1 and -1, so the digger is
         // skidding. Mathf.Sign(0) is 1, so no input counts as pushing right.
-        var willWalkWhenPushingOpposite = Mathf.Abs(lastWalkDirection) > 0.1f && Math.Abs(Mathf.Sign(lastWalkDirection) - Mathf.Sign(walkInput)) > 0.1f;
-        var holdingOpposite = Mathf.Abs(db.velocity.x) > 0.5f && Mathf.Abs(walkInput) < 0.1f;
-        return willWalkWhenPushingOpposite || holdingOpposite;
+        var pushingOpposite = Mathf.Abs(lastWalkDirection) > 0.1f && Math.Abs(Mathf.Sign(lastWalkDirection) - Mathf.Sign(walkInput)) > 0.1f;
+        var releasedWhileMoving = Mathf.Abs(db.velocity.x) > 0.5f && Mathf.Abs(walkInput) < 0.1f;
+        return pushingOpposite || releasedWhileMoving;
     }
 
     public override void OnEvent(RespawnEvent evt) {

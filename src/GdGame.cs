@@ -205,9 +205,9 @@ public class GdGame : MonoBehaviour
 
     public void HandleBlockRemoveEvent(Direction dir, Vector3 pos)
     {
-        var b = currentGridController.TryToRemoveBlock(pos, dir);
+        var tilt = currentGridController.TryToRemoveBlock(pos, dir);
         // The removal result goes to the first DiggerBehaviour found in the scene.
-        FindObjectOfType<DiggerBehaviour>().Slash(dir, b);
+        FindObjectOfType<DiggerBehaviour>().Slash(dir, tilt);
     }
 
     public void HandleBlockAddEvent(Direction dir, Vector3 pos, BlockType type)

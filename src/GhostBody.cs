@@ -137,8 +137,8 @@ public class GhostBody : MonoBehaviour
         Vector3 currentPos = transform.position;
         float rayDist = 0.45f;
         
-        RaycastHit2D hit3 = Physics2D.Raycast(currentPos, dir, rayDist, terrainMask);
+        RaycastHit2D hit = Physics2D.Raycast(currentPos, dir, rayDist, terrainMask);
 
-        return hit3.collider != null;
+        return hit.collider != null;
     }
 }

@@ -6,7 +6,7 @@ public class HopperBehaviour : EntityEventListener<IHopperState>, IEnemy
     private Rigidbody2D rb;
     private bool isPopped = false;
     private HopperBehaviourBaseState currentBehaviourState;
-    private Transform rend;
+    private Transform spriteTransform;
 
     public bool IsPopped {get { return isPopped; }}
 
@@ -22,14 +22,14 @@ public class HopperBehaviour : EntityEventListener<IHopperState>, IEnemy
         state.SetAnimator(anim);
 
         rb = GetComponent<Rigidbody2D>();
-        rend = GetComponentInChildren<SpriteRenderer>().transform;
+        spriteTransform = GetComponentInChildren<SpriteRenderer>().transform;
 
     }
 
     void Update()
     {
         // Faces opposite the x velocity sign; at zero x the sign is positive, so it faces left.
-        rend.localScale = new Vector3(-Mathf.Sign(state.Velocity.x), 1f, 1f);
+        spriteTransform.localScale = new Vector3(-Mathf.Sign(state.Velocity.x), 1f, 1f);
     }
 
     public override void ControlGained()

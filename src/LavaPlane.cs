@@ -88,12 +88,12 @@ public class LavaPlane : EntityEventListener<ILavaState>
     // Update is called once per frame
     void Update()
     {
-        Vector3 vector = transform.position;
-        vector.y = state.Height;
+        Vector3 position = transform.position;
+        position.y = state.Height;
         // X follows the camera so the plane stays under the view. Y always comes from the
         // networked state.
-        vector.x = cam.position.x;
-        transform.position = vector;
+        position.x = cam.position.x;
+        transform.position = position;
 
         float intensity = state.Intensity;
         CameraShaker.AddTrauma(intensity * shakeFactor * Time.deltaTime);
